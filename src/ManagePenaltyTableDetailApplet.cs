@@ -765,8 +765,12 @@ namespace Welririx.Billing
 					// A detail key of zero or less means the expanded node is a table, so its
 					// children are the top-level branch (PenaltyTableRootNode.BranchKey).
 					// Otherwise they are the detail's own node.
+					// Its children are loaded with the detail's own table key.
 					if (penDetail.PenaltyTableDetailKey > 0)
+					{
 						iAboveNode = penDetail.Node;
+						p_iPenaltyTableKey = penDetail.PenaltyTable.PenaltyTableKey;
+					}
 					else
 						iAboveNode = PenaltyTableRootNode.BranchKey;
 
@@ -945,11 +949,12 @@ namespace Welririx.Billing
 				
 				return result;
 			}
-			public Result ValidateDetailRights()
+			public Result ValidateDetailRights(bool p_bIsCreateAllowed)
 			{
 				Result result = Result.Success;
 
-				result += CreateDetailItem();
+				if (p_bIsCreateAllowed)
+					result += CreateDetailItem();
 
 				if (result.IsSuccess)
 				{
@@ -1221,8 +1226,7 @@ namespace Welririx.Billing
 				//Determine on which to display the Create option - alloed only for service else not
 				if (result.IsSuccess)
 				{
-					if (bIsCreateAllowed)
-						result += cmMenuManager.ValidateDetailRights();
+					result += cmMenuManager.ValidateDetailRights(bIsCreateAllowed);
 				}
 			}
 			//Update the menu
@@ -1242,10 +1246,10 @@ namespace Welririx.Billing
 			// to the periodic page.
 			Result result = Result.Success;
 
-			if (p_NodeType == PenaltyModelType.MONTHLY)
+			if (p_NodeType == PenaltyModelType.Monthly)
 				result += SwapPageInContainer(m_NODEDETAILContainer, m_PenaltyTableDETAIL_MONTHLYPage);
 
-			else if (p_NodeType == PenaltyModelType.ONETIME)
+			else if (p_NodeType == PenaltyModelType.OneTime)
 				result += SwapPageInContainer(m_NODEDETAILContainer, m_PenaltyTableDETAIL_ONETIMEPage);
 
 			else
@@ -1639,7 +1643,7 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 
-			string strTitle = "Modify Existing Penalty Code";
+			string strTitle = "Modify Existing Penalty Table";
 			
 			// Child Window Launch parent node is selected
 			result += GetSelectedNodeTypeAndKey();
@@ -2157,7 +2161,7 @@ namespace Welririx.Billing
 				{
 					// Recurring frequencies (type "R") exist only for periodic details. For other
 					// models the recurring collection is left as it was.
-					if (p_enNodeType == PenaltyModelType.PERIODIC)
+					if (p_enNodeType == PenaltyModelType.Periodic)
 						result += LoadRecurringCollection(p_nPenaltyTableDetailKey);
 
 					result += ProcessSelectedNode(p_enNodeType);
@@ -2591,12 +2595,12 @@ namespace Welririx.Billing
 				result += this.Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName(m_EFFECTIVEDATEControl), "enabled", false));
 
 				//which model for which disable function and page processing
-				if (p_pmType == PenaltyModelType.PERIODIC)
+				if (p_pmType == PenaltyModelType.Periodic)
 				{
 					Grid recurringGrid = (Grid)FindControl(m_RecurringDETAILFREQ_GRIDControl);
 					recurringGrid.Enabled = false;
 				}
-				else if (p_pmType == PenaltyModelType.ONETIME)
+				else if (p_pmType == PenaltyModelType.OneTime)
 				{
 					result += this.Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName(m_MAXAMOUNTControl), "enabled", false));
 					result += this.Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName(m_MINAMOUNTControl), "enabled", false));

@@ -601,7 +601,7 @@ namespace Welririx.Billing
                                 // including any time part.
                                 if (objPenaltyTableDetail.EffectiveDate.CompareTo(ServerApplication.GetDateToday()) == 0)
                                 {
-                                    objResult += base.OpenMessageBox(@"DUPLICATEDATEPenaltyTableDetail", CmdShowMessageBox.MessageBoxType.OK);
+                                    objResult += base.OpenMessageBox(ServerApplication.Strings.LoadLocalString("DUPLICATEDATEPenaltyTableDetail", this), CmdShowMessageBox.MessageBoxType.OK);
                                     bValidationOKToContinue = false;
                                 }
                             }
@@ -1172,16 +1172,16 @@ namespace Welririx.Billing
                 bool bValidationFailed = false;
 
                 objResult += objPenaltyTableDetailColl.ValidateNodeNameAndEffectiveDate(
-                                        objPenaltyTableDetailColl.PenaltyTable,
+                                        ((IPenaltyTableDetail)CompList.GetByID(m_PenaltyTableDETAIL)).PenaltyTable.PenaltyTableKey,
                                         p_iPenaltyTableDetailKey, p_iBranchKey, p_sNodeName, p_dEffectiveDate, 
-                                        out bValidationFailed);
+                                        ref bValidationFailed);
 
                 if (objResult.IsSuccess)
                 {
                     if (bValidationFailed)
                     {
                         // We found an overlap trigger the error message
-                        objResult += OpenMessageBox(@"ALREADYEXISTSPenaltyTableDetail", CmdShowMessageBox.MessageBoxType.OK);
+                        objResult += OpenMessageBox(ServerApplication.Strings.LoadLocalString("ALREADYEXISTSPenaltyTableDetail", this), CmdShowMessageBox.MessageBoxType.OK);
                         p_bValidatePageControls = false;
                     }
                 }

@@ -652,7 +652,9 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            DataSet ds = new DataSet();
+            DataSet ds = null;
+            result += p_objPenaltyTableDetails.LoadNodeDetailList(p_sProductFamily, p_sTableName, 
+                p_sColumnName1 + ", " + p_sColumnName2, ref ds);
             
             if (result.IsSuccess)
             {

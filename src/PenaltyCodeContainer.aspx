@@ -1,0 +1,4 @@
+<%@ Page Language="C#" %>
+<div>
+	<wx:Container id="uccCodeInfo" runat="server" />
+</div>

@@ -1,0 +1,21 @@
+<%@ Control Language="C#" %>
+<div>
+	<wx:EditBox id="ebEffectiveDate" runat="server" DataField="PenaltyTableDetail.EffectiveDate" />
+	<wx:CheckBox id="cbIsDailyInterest" runat="server" DataField="PenaltyTableDetail.IsDailyInterest" />
+	<wx:Grid id="gdInitialPenaltyTableFreq" runat="server" DataSource="PenaltyTableFrequencyInitialCollection" KeyField="PenaltyTableFrequencyKey">
+		<wx:GridColumn id="gcPenaltyTableFrequencyKey" runat="server" DataField="PenaltyTableFrequencyKey" HeaderText="Key" />
+		<wx:GridColumn id="gcNumberOfDays" runat="server" DataField="NumberOfDays" HeaderText="Days" />
+		<wx:GridColumn id="gcPenaltyPercentage" runat="server" DataField="PenaltyPercentage" HeaderText="Percentage" />
+		<wx:GridColumn id="gcFormula" runat="server" DataField="Formula.HandlerDisplayName" HeaderText="Formula" />
+		<wx:GridColumn id="gcPenaltyType" runat="server" DataField="PenaltyType" HeaderText="Type" />
+		<wx:GridColumn id="gcSortOrder" runat="server" DataField="SortOrder" HeaderText="Order" />
+	</wx:Grid>
+	<wx:Grid id="gdRecurringPenaltyTableFreq" runat="server" DataSource="PenaltyTableFrequencyRecurrCollection" KeyField="PenaltyTableFrequencyKey">
+		<wx:GridColumn id="gcRPenaltyTableFrequencyKey" runat="server" DataField="PenaltyTableFrequencyKey" HeaderText="Key" />
+		<wx:GridColumn id="gcRNumberOfDays" runat="server" DataField="NumberOfDays" HeaderText="Days" />
+		<wx:GridColumn id="gcRPenaltyPercentage" runat="server" DataField="PenaltyPercentage" HeaderText="Percentage" />
+		<wx:GridColumn id="gcRFormula" runat="server" DataField="Formula.HandlerDisplayName" HeaderText="Formula" />
+		<wx:GridColumn id="gcRPenaltyType" runat="server" DataField="PenaltyType" HeaderText="Type" />
+		<wx:GridColumn id="gcRSortOrder" runat="server" DataField="SortOrder" HeaderText="Order" />
+	</wx:Grid>
+</div>

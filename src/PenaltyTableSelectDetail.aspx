@@ -1,0 +1,5 @@
+<%@ Page Language="C#" %>
+<div>
+	<wx:Grid id="gdNodeInfo" runat="server" KeyField="gcAcccountAddressOrService">
+	</wx:Grid>
+</div>
