@@ -588,8 +588,10 @@ namespace Welririx.UI.Web.Layout
 			m_sbLog.Clear();
 			try
 			{
-				Act(l_aWords);
-				Finish();
+				if (Act(l_aWords))
+				{
+					Finish();
+				}
 			}
 			catch (Exception l_objException)
 			{
@@ -599,7 +601,10 @@ namespace Welririx.UI.Web.Layout
 			return Render();
 		}
 
-		private void Act(string[] p_aWords)
+		/// <summary>
+		/// Carries out the action; true when it raised an event on the server.
+		/// </summary>
+		private bool Act(string[] p_aWords)
 		{
 			string l_sRest = string.Join(" ", p_aWords, Math.Min(2, p_aWords.Length), Math.Max(0, p_aWords.Length - 2));
 			Window l_objTop = m_lstWindows.Count > 0 ? m_lstWindows[m_lstWindows.Count - 1] : null;
@@ -620,14 +625,14 @@ namespace Welririx.UI.Web.Layout
 						l_aArgs[l_iArg] = int.TryParse(p_aWords[l_iArg + 2], out l_iValue) ? (object)l_iValue : p_aWords[l_iArg + 2];
 					}
 					Log(StartApplet(p_aWords[1], null, l_aArgs));
-					break;
+					return true;
 				case "set":
-					Control l_objControl = Top(l_objTop).Find(p_aWords[1]);
+					Control l_objControl = Find(l_objTop, p_aWords[1]);
 					l_objControl.m_sText = l_sRest;
 					l_objControl.m_bPosted = true;
 					break;
 				case "tree":
-					((Tree)Top(l_objTop).Find(p_aWords[1])).m_objSelection.ActionNodeId = p_aWords[2];
+					((Tree)Find(l_objTop, p_aWords[1])).m_objSelection.ActionNodeId = p_aWords[2];
 					break;
 				case "select":
 					GridState l_objState = Grid(l_objTop, p_aWords[1]).m_objState;
@@ -659,7 +664,7 @@ namespace Welririx.UI.Web.Layout
 					}
 					Log((Result)l_miRule.Invoke(l_objTop.m_objApplet, null));
 					m_sSourceID = null;
-					break;
+					return true;
 				case "answer":
 					MessageBox l_objBox = m_lstBoxes[0];
 					m_lstBoxes.RemoveAt(0);
@@ -667,10 +672,11 @@ namespace Welririx.UI.Web.Layout
 					{
 						Log(l_objBox.m_dlgOnAnswer(p_aWords[1]));
 					}
-					break;
+					return true;
 				default:
 					throw new ArgumentException("Commands: open, set, tree, select, add, edit, delete, source, do, answer.");
 			}
+			return false;
 		}
 
 		private static Window Top(Window p_objTop)
@@ -682,9 +688,19 @@ namespace Welririx.UI.Web.Layout
 			return p_objTop;
 		}
 
+		private static Control Find(Window p_objTop, string p_sControlID)
+		{
+			Control l_objControl = Top(p_objTop).Find(p_sControlID);
+			if (l_objControl == null)
+			{
+				throw new InvalidOperationException("No control " + p_sControlID + " in the top window.");
+			}
+			return l_objControl;
+		}
+
 		private static Grid Grid(Window p_objTop, string p_sGridID)
 		{
-			return (Grid)Top(p_objTop).Find(p_sGridID);
+			return (Grid)Find(p_objTop, p_sGridID);
 		}
 
 		private static string[] Tail(string[] p_aWords, int p_iFrom)
