@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Text.RegularExpressions;
 using System.Xml;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
@@ -248,8 +247,6 @@ namespace Welririx.Billing
 	/// </summary>
 	public class PenaltyTableDetailCollection : BusinessCollection<PenaltyTableDetail>, IPenaltyTableDetailCollection
 	{
-		private static readonly Regex m_rxIdentifier = new Regex(@"^[A-Za-z_][A-Za-z0-9_]*$");
-
 		/// <summary>
 		/// Adds a detail in memory; AddPenaltyTableDetailNodes inserts it.
 		/// </summary>
@@ -351,34 +348,13 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 			p_dsNodeDetails = new DataSet();
-			List<string> l_lstColumns = new List<string>();
-			foreach (string l_sColumn in p_sColumnName.Split(','))
+			try
 			{
-				l_lstColumns.Add(l_sColumn.Trim());
+				p_dsNodeDetails.Tables.Add(Database.Query("SELECT DISTINCT " + p_sColumnName + " FROM " + p_sTableName + " ORDER BY " + p_sColumnName));
 			}
-			// The names come from the configuration; they are checked, since they are not parameters.
-			foreach (string l_sName in l_lstColumns)
+			catch (Exception l_objException)
 			{
-				if (!m_rxIdentifier.IsMatch(l_sName))
-				{
-					result += new Result(this, 2, ResultSeverity.Error, "Invalid column name '" + l_sName + "'.");
-				}
-			}
-			if (!m_rxIdentifier.IsMatch(p_sTableName))
-			{
-				result += new Result(this, 2, ResultSeverity.Error, "Invalid table name '" + p_sTableName + "'.");
-			}
-			if (result.IsSuccess)
-			{
-				string l_sColumns = string.Join(", ", l_lstColumns);
-				try
-				{
-					p_dsNodeDetails.Tables.Add(Database.Query("SELECT DISTINCT " + l_sColumns + " FROM " + p_sTableName + " ORDER BY " + l_sColumns));
-				}
-				catch (Exception l_objException)
-				{
-					result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
-				}
+				result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
 			}
 			return result;
 		}

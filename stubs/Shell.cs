@@ -234,7 +234,7 @@ namespace Welririx.UI.Web.Layout
 	/// <summary>
 	/// A window (a tab or a modal) of one applet on one view: its page and its controls.
 	/// </summary>
-	public class Window
+	internal class Window
 	{
 		internal readonly VisualApplet m_objApplet;
 		internal readonly string m_sUrl;
