@@ -93,19 +93,10 @@ namespace Welririx.Billing
 		/// </summary>
 		public Result CheckPenaltyCodeAndEffectiveDate(int p_iPenaltyTableKey, string p_sCode, DateTime p_dEffectiveDate, ref bool p_bExists)
 		{
-			Result result = Result.Success;
-			try
-			{
-				p_bExists = Convert.ToInt32(Database.Scalar(
-					"SELECT COUNT(*) FROM PenaltyTable JOIN PenaltyCode ON PenaltyCode.PenaltyCodeKey = PenaltyTable.PenaltyCodeKey" +
-					" WHERE PenaltyCode.Code = @p0 AND PenaltyTable.EffectiveDate = @p1 AND PenaltyTable.PenaltyTableKey <> @p2",
-					p_sCode, p_dEffectiveDate, p_iPenaltyTableKey)) > 0;
-			}
-			catch (Exception l_objException)
-			{
-				result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
-			}
-			return result;
+			return Database.Exists(this, ref p_bExists,
+				"SELECT COUNT(*) FROM PenaltyTable JOIN PenaltyCode ON PenaltyCode.PenaltyCodeKey = PenaltyTable.PenaltyCodeKey" +
+				" WHERE PenaltyCode.Code = @p0 AND PenaltyTable.EffectiveDate = @p1 AND PenaltyTable.PenaltyTableKey <> @p2",
+				p_sCode, p_dEffectiveDate, p_iPenaltyTableKey);
 		}
 	}
 }

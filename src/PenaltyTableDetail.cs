@@ -131,18 +131,9 @@ namespace Welririx.Billing
 		/// </summary>
 		public Result CheckForChildren(int p_iPenaltyTableKey, int p_iNode, ref bool p_bHasChildren)
 		{
-			Result result = Result.Success;
-			try
-			{
-				p_bHasChildren = Convert.ToInt32(Database.Scalar(
-					"SELECT COUNT(*) FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND Branch = @p1",
-					p_iPenaltyTableKey, p_iNode)) > 0;
-			}
-			catch (Exception l_objException)
-			{
-				result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
-			}
-			return result;
+			return Database.Exists(this, ref p_bHasChildren,
+				"SELECT COUNT(*) FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND Branch = @p1",
+				p_iPenaltyTableKey, p_iNode);
 		}
 
 		/// <summary>
@@ -150,19 +141,10 @@ namespace Welririx.Billing
 		/// </summary>
 		public Result CheckIfUsed(ref bool p_bIsUsed)
 		{
-			Result result = Result.Success;
-			try
-			{
-				p_bIsUsed = Convert.ToInt32(Database.Scalar(
-					"SELECT COUNT(*) FROM LineItemPenaltyStage JOIN PenaltyTableFrequency" +
-					" ON PenaltyTableFrequency.PenaltyTableFrequencyKey = LineItemPenaltyStage.PenaltyTableFrequencyKey" +
-					" WHERE PenaltyTableFrequency.PenaltyTableDetailKey = @p0", Key)) > 0;
-			}
-			catch (Exception l_objException)
-			{
-				result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
-			}
-			return result;
+			return Database.Exists(this, ref p_bIsUsed,
+				"SELECT COUNT(*) FROM LineItemPenaltyStage JOIN PenaltyTableFrequency" +
+				" ON PenaltyTableFrequency.PenaltyTableFrequencyKey = LineItemPenaltyStage.PenaltyTableFrequencyKey" +
+				" WHERE PenaltyTableFrequency.PenaltyTableDetailKey = @p0", Key);
 		}
 
 		/// <summary>
@@ -323,19 +305,10 @@ namespace Welririx.Billing
 		/// </summary>
 		public Result ValidateNodeNameAndEffectiveDate(int p_iPenaltyTableKey, int p_iPenaltyTableDetailKey, int p_iBranch, string p_sNodeName, DateTime p_dEffectiveDate, ref bool p_bIsDuplicate)
 		{
-			Result result = Result.Success;
-			try
-			{
-				p_bIsDuplicate = Convert.ToInt32(Database.Scalar(
-					"SELECT COUNT(*) FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND PenaltyTableDetailKey <> @p1" +
-					" AND Branch = @p2 AND NodeName = @p3 AND EffectiveDate = @p4",
-					p_iPenaltyTableKey, p_iPenaltyTableDetailKey, p_iBranch, p_sNodeName, p_dEffectiveDate)) > 0;
-			}
-			catch (Exception l_objException)
-			{
-				result += new Result(this, 2, ResultSeverity.Error, l_objException.Message);
-			}
-			return result;
+			return Database.Exists(this, ref p_bIsDuplicate,
+				"SELECT COUNT(*) FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND PenaltyTableDetailKey <> @p1" +
+				" AND Branch = @p2 AND NodeName = @p3 AND EffectiveDate = @p4",
+				p_iPenaltyTableKey, p_iPenaltyTableDetailKey, p_iBranch, p_sNodeName, p_dEffectiveDate);
 		}
 
 		/// <summary>

@@ -21,7 +21,6 @@ namespace Welririx.Core.Business
 	/// </summary>
 	public enum ResultSeverity
 	{
-		Information,
 		Error
 	}
 
@@ -48,7 +47,7 @@ namespace Welririx.Core.Business
 		/// An error raised by p_oSource.
 		/// </summary>
 		public Result(object p_oSource, long p_lCode, ResultSeverity p_eSeverity, string p_sMessage)
-			: this(p_eSeverity != ResultSeverity.Error, false, p_lCode, p_sMessage)
+			: this(false, false, p_lCode, p_sMessage)
 		{
 		}
 
@@ -80,7 +79,7 @@ namespace Welririx.Core.Business
 			get { return m_lCode; }
 		}
 
-		public string Message
+		internal string Message
 		{
 			get { return m_sMessage; }
 		}

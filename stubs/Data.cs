@@ -22,8 +22,7 @@ namespace Welririx.Core.Data
 
 	public enum OrderByDirection
 	{
-		Ascending,
-		Descending
+		Ascending
 	}
 
 	/// <summary>
@@ -123,9 +122,27 @@ namespace Welririx.Core.Data
 		}
 
 		/// <summary>
+		/// Sets p_bExists when the count query p_sSql counts any row; a failure becomes an error
+		/// result of p_oSource.
+		/// </summary>
+		public static Result Exists(object p_oSource, ref bool p_bExists, string p_sSql, params object[] p_aArgs)
+		{
+			Result l_rResult = Result.Success;
+			try
+			{
+				p_bExists = Convert.ToInt32(Scalar(p_sSql, p_aArgs)) > 0;
+			}
+			catch (Exception l_objException)
+			{
+				l_rResult += new Result(p_oSource, 2, ResultSeverity.Error, l_objException.Message);
+			}
+			return l_rResult;
+		}
+
+		/// <summary>
 		/// Converts a stored value to p_tType; null gives the type's default ("" for text).
 		/// </summary>
-		public static object FromDb(object p_oValue, Type p_tType)
+		internal static object FromDb(object p_oValue, Type p_tType)
 		{
 			if (p_oValue == null || p_oValue is DBNull)
 			{
@@ -289,14 +306,8 @@ namespace Welririx.Core.Data
 			Result l_rResult = Result.Success;
 			try
 			{
-				OnSaving();
-				List<object> l_lstArgs = new List<object>();
 				List<string> l_lstParameters = new List<string>();
-				foreach (string l_sColumn in m_lstColumns)
-				{
-					l_lstArgs.Add(m_dicValues[l_sColumn]);
-					l_lstParameters.Add("@p" + (l_lstArgs.Count - 1));
-				}
+				List<object> l_lstArgs = SaveArgs("@p{1}", l_lstParameters);
 				Database.Execute("INSERT INTO " + m_sTable + " (" + string.Join(", ", m_lstColumns) + ") VALUES (" + string.Join(", ", l_lstParameters) + ")", l_lstArgs.ToArray());
 				m_dicValues[m_sKeyColumn] = Convert.ToInt32(Database.Scalar("SELECT MAX(" + m_sKeyColumn + ") FROM " + m_sTable));
 				m_dicLoaded = new Dictionary<string, object>(m_dicValues);
@@ -313,14 +324,8 @@ namespace Welririx.Core.Data
 			Result l_rResult = Result.Success;
 			try
 			{
-				OnSaving();
-				List<object> l_lstArgs = new List<object>();
 				List<string> l_lstAssignments = new List<string>();
-				foreach (string l_sColumn in m_lstColumns)
-				{
-					l_lstArgs.Add(m_dicValues[l_sColumn]);
-					l_lstAssignments.Add(l_sColumn + " = @p" + (l_lstArgs.Count - 1));
-				}
+				List<object> l_lstArgs = SaveArgs("{0} = @p{1}", l_lstAssignments);
 				l_lstArgs.Add(Key);
 				Database.Execute("UPDATE " + m_sTable + " SET " + string.Join(", ", l_lstAssignments) + " WHERE " + m_sKeyColumn + " = @p" + (l_lstArgs.Count - 1), l_lstArgs.ToArray());
 				m_dicLoaded = new Dictionary<string, object>(m_dicValues);
@@ -397,6 +402,22 @@ namespace Welririx.Core.Data
 		{
 		}
 
+		/// <summary>
+		/// The values to write, after OnSaving; p_lstParts gets each column formatted with its name
+		/// ({0}) and its parameter's number ({1}).
+		/// </summary>
+		private List<object> SaveArgs(string p_sFormat, List<string> p_lstParts)
+		{
+			OnSaving();
+			List<object> l_lstArgs = new List<object>();
+			foreach (string l_sColumn in m_lstColumns)
+			{
+				l_lstArgs.Add(m_dicValues[l_sColumn]);
+				p_lstParts.Add(string.Format(p_sFormat, l_sColumn, l_lstArgs.Count - 1));
+			}
+			return l_lstArgs;
+		}
+
 		internal Result Fill(DataRow p_drRow)
 		{
 			m_dicValues[m_sKeyColumn] = Database.FromDb(p_drRow[m_sKeyColumn], typeof(int));
@@ -433,7 +454,7 @@ namespace Welririx.Core.Data
 
 		public Result SetOrderBy(string p_sColumn, OrderByDirection p_eDirection)
 		{
-			m_sOrderBy = p_sColumn + (p_eDirection == OrderByDirection.Descending ? " DESC" : "");
+			m_sOrderBy = p_sColumn;
 			return Result.Success;
 		}
 
