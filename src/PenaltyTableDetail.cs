@@ -137,14 +137,31 @@ namespace Welririx.Billing
 		}
 
 		/// <summary>
-		/// Sets p_bIsUsed when a line item penalty stage uses one of the detail's steps.
+		/// Names Subtree: the nodes of the detail @p1 of the table @p0 and of all its descendants.
+		/// </summary>
+		internal const string SubtreeQuery =
+			"WITH RECURSIVE Subtree (Node) AS (" +
+			"SELECT Node FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND PenaltyTableDetailKey = @p1" +
+			" UNION SELECT PenaltyTableDetail.Node FROM PenaltyTableDetail JOIN Subtree ON PenaltyTableDetail.Branch = Subtree.Node" +
+			" WHERE PenaltyTableDetail.PenaltyTableKey = @p0) ";
+
+		/// <summary>
+		/// The detail keys of the nodes in Subtree.
+		/// </summary>
+		internal const string SubtreeKeys =
+			" (SELECT PenaltyTableDetailKey FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND Node IN (SELECT Node FROM Subtree))";
+
+		/// <summary>
+		/// Sets p_bIsUsed when a line item penalty stage uses a step of the detail or of its
+		/// subtree, which a removal would delete.
 		/// </summary>
 		public Result CheckIfUsed(ref bool p_bIsUsed)
 		{
-			return Database.Exists(this, ref p_bIsUsed,
+			return Database.Exists(this, ref p_bIsUsed, SubtreeQuery +
 				"SELECT COUNT(*) FROM LineItemPenaltyStage JOIN PenaltyTableFrequency" +
 				" ON PenaltyTableFrequency.PenaltyTableFrequencyKey = LineItemPenaltyStage.PenaltyTableFrequencyKey" +
-				" WHERE PenaltyTableFrequency.PenaltyTableDetailKey = @p0", Key);
+				" WHERE PenaltyTableFrequency.PenaltyTableDetailKey IN" + SubtreeKeys,
+				PenaltyTable.PenaltyTableKey, Key);
 		}
 
 		/// <summary>
@@ -274,18 +291,12 @@ namespace Welririx.Billing
 		public Result RemovePenaltyTableDetailNodes(int p_iPenaltyTableKey, int p_iPenaltyTableDetailKey, string p_sDefaultNodeName)
 		{
 			Result result = Result.Success;
-			string l_sSubtree =
-				"WITH RECURSIVE Subtree (Node) AS (" +
-				"SELECT Node FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND PenaltyTableDetailKey = @p1" +
-				" UNION SELECT PenaltyTableDetail.Node FROM PenaltyTableDetail JOIN Subtree ON PenaltyTableDetail.Branch = Subtree.Node" +
-				" WHERE PenaltyTableDetail.PenaltyTableKey = @p0) ";
 			try
 			{
-				Database.Execute(l_sSubtree +
-					"DELETE FROM PenaltyTableFrequency WHERE PenaltyTableDetailKey IN" +
-					" (SELECT PenaltyTableDetailKey FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND Node IN (SELECT Node FROM Subtree))",
+				Database.Execute(PenaltyTableDetail.SubtreeQuery +
+					"DELETE FROM PenaltyTableFrequency WHERE PenaltyTableDetailKey IN" + PenaltyTableDetail.SubtreeKeys,
 					p_iPenaltyTableKey, p_iPenaltyTableDetailKey);
-				if (Database.Execute(l_sSubtree +
+				if (Database.Execute(PenaltyTableDetail.SubtreeQuery +
 					"DELETE FROM PenaltyTableDetail WHERE PenaltyTableKey = @p0 AND Node IN (SELECT Node FROM Subtree)",
 					p_iPenaltyTableKey, p_iPenaltyTableDetailKey) == 0)
 				{

@@ -516,11 +516,6 @@ namespace Welririx.Core.Data
 				: new Result(this, 4, ResultSeverity.Error, "No item with key " + p_iKey + ".");
 		}
 
-		protected void ClearItems()
-		{
-			m_lstItems.Clear();
-		}
-
 		public IEnumerator<T> GetEnumerator()
 		{
 			return m_lstItems.GetEnumerator();

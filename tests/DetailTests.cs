@@ -144,6 +144,15 @@ namespace Welririx.Billing.Tests
 				h.Do("answer Yes");
 				h.Box("This penalty detail is used by a line item and cannot be removed.");
 				Assert.Equal(1L, h.Count("PenaltyTableDetail WHERE PenaltyTableDetailKey = 4"));
+				// A stage on a child's step keeps the parent: nothing of the subtree goes.
+				h.Sql("INSERT INTO LineItemPenaltyStage (PenaltyTableFrequencyKey) VALUES (1)");
+				h.On("3_" + T1, "OnClickContextMenuRemove");
+				h.Do("answer Yes");
+				h.Box("This penalty detail is used by a line item and cannot be removed.");
+				Assert.Equal(3L, h.Count("PenaltyTableDetail WHERE PenaltyTableDetailKey IN (3, 5, 6)"));
+				Assert.Equal(2L, h.Count("PenaltyTableFrequency"));
+				Assert.Equal(2L, h.Count("LineItemPenaltyStage"));
+				h.Sql("DELETE FROM LineItemPenaltyStage WHERE PenaltyTableFrequencyKey = 1");
 				h.On("3_" + T1, "OnClickContextMenuRemove");
 				h.Sees("message box (YesNo, default No): Are you sure you want to delete this record?");
 				h.Do("answer Yes");
