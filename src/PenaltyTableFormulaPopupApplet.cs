@@ -72,7 +72,7 @@ namespace Welririx.Billing
 				{
 					try
 					{
-						DataTable l_dtFormulas = Welririx.Core.Data.Database.Query(
+						DataTable l_dtFormulas = Database.Query(
 							"SELECT FormulaHandlerKey, DisplayName AS gcDispName FROM FormulaHandler " +
 							"WHERE Moniker = @p0 AND EventName = @p1 ORDER BY DisplayName",
 							Converter.CastToString(GetStateValue(m_SVMoniker)),

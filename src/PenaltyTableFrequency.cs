@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Welririx.Billing.Common.Data;
 using Welririx.Core.Business;
@@ -97,27 +96,6 @@ namespace Welririx.Billing
 		{
 			get { return GetValue<string>("FormulaDisplayName"); }
 			set { SetValue("FormulaDisplayName", value); }
-		}
-
-		/// <summary>
-		/// Deletes the step and the line item penalty stages that use it.
-		/// </summary>
-		public override Result Delete()
-		{
-			Result result = Result.Success;
-			try
-			{
-				Database.Execute("DELETE FROM LineItemPenaltyStage WHERE PenaltyTableFrequencyKey = @p0", Key);
-			}
-			catch (Exception l_objException)
-			{
-				result += new Result(this, 3, ResultSeverity.Error, l_objException.Message);
-			}
-			if (result.IsSuccess)
-			{
-				result += base.Delete();
-			}
-			return result;
 		}
 
 		public override Result Clear()

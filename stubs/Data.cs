@@ -337,7 +337,7 @@ namespace Welririx.Core.Data
 			return l_rResult;
 		}
 
-		public virtual Result Delete()
+		public Result Delete()
 		{
 			Result l_rResult = Result.Success;
 			try
