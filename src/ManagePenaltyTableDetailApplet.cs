@@ -2015,15 +2015,15 @@ namespace Welririx.Billing
 				int iPenaltyDetailKey = NullDefault.IntDefault;
 				bool bIsContinue = true;
 
-				// The in-use check runs before removal. A used detail is never passed to
-				// RemovePenaltyDetail, and the user sees DETAILISUSED.
+				// The in-use check runs before removal. A used detail, or one the check failed on,
+				// is never passed to RemovePenaltyDetail; the user sees DETAILISUSED or the error.
 				result += CheckDetailInUse (ref bIsContinue);
 
 				if (!bIsContinue)
 				{
 					result += DisplayMessage("DETAILISUSED", NullDefault.StringDefault);
 				}
-				else
+				else if (result.IsSuccess)
 				{
 					result += RemovePenaltyDetail (out iPenaltyDetailKey, ref bIsContinue);
 
@@ -2336,7 +2336,7 @@ namespace Welririx.Billing
 					
 				if (result.IsSuccess)
 				{
-					penDetail.CheckIfUsed (ref bIsUsed);
+					result += penDetail.CheckIfUsed (ref bIsUsed);
 					if (bIsUsed)
 						p_bIsContinue = false;
 				}

@@ -201,7 +201,7 @@ namespace Welririx.Billing
 				{
 					// The same existence check serves both add and update; the key is passed so
 					// the lookup can exclude the record being edited.
-					if (!ValidatePenaltyCodeExists(ref l_objPenaltyCode))
+					if (!ValidatePenaltyCodeExists(ref l_objPenaltyCode, ref l_rResult))
 					{
 						l_rResult += l_objPenaltyCode.Add();
 						if (!l_rResult.IsSuccess)
@@ -213,7 +213,7 @@ namespace Welririx.Billing
 								"Unable to Add Penalty Code in AddPenaltyCode().");
 						}
 					}
-					else
+					else if (l_rResult.IsSuccess)
 					{
 						l_rResult += this.DisplayMessage("CODEALREADYExists", m_CODEControl);
 						l_blnIsValid = false;
@@ -244,7 +244,7 @@ namespace Welririx.Billing
 			{
 				if (l_objPenaltyCode.Code != NullDefault.StringDefault)
 				{
-					if (!ValidatePenaltyCodeExists(ref l_objPenaltyCode))
+					if (!ValidatePenaltyCodeExists(ref l_objPenaltyCode, ref l_rResult))
 					{
 						l_rResult += l_objPenaltyCode.Update();
 						if (!l_rResult.IsSuccess)
@@ -256,7 +256,7 @@ namespace Welririx.Billing
 								"Unable to Update Penalty Code in UpdatePenaltyCode().");
 						}
 					}
-					else
+					else if (l_rResult.IsSuccess)
 					{
 						l_rResult += this.DisplayMessage("VALIDATECode", m_CODEControl);
 						l_blnIsValid = false;
@@ -277,10 +277,10 @@ namespace Welririx.Billing
 		}
 
 		/// <summary>
-		/// Returns true when the collection load yields any rows; a failed load returns false, and
-		/// the error Result is discarded.
+		/// Returns true when the collection load yields any rows; a failed load adds its error
+		/// Result to p_rResult and returns true as well.
 		/// </summary>
-		private Boolean ValidatePenaltyCodeExists(ref IPenaltyCode p_objPenaltyCode)
+		private Boolean ValidatePenaltyCodeExists(ref IPenaltyCode p_objPenaltyCode, ref Result p_rResult)
 		{
 			Result l_rResult = Result.Success;
 			Boolean l_Exists = false;
@@ -316,7 +316,8 @@ namespace Welririx.Billing
 					"Unable to create Penalty Codes Collection in ValidatePenaltyCodeExists().");
 			}
 
-			return l_Exists;
+			p_rResult += l_rResult;
+			return l_Exists || !l_rResult.IsSuccess;
 		}
 
 		private Result SwapPageInContainer(string p_sUCC, string p_sPageName)

@@ -175,7 +175,7 @@ namespace Welririx.Billing
 				{
 					// On a duplicate, the message was already shown by the check, so the window
 					// stays open with no further action here.
-					if (!this.ValidatePenaltyTableExists(ref l_objPenaltyTable))
+					if (!this.ValidatePenaltyTableExists(ref l_objPenaltyTable, ref l_rResult))
 					{
 						l_rResult += l_objPenaltyTable.Add();
 						if (l_rResult.IsSuccess)
@@ -221,7 +221,7 @@ namespace Welririx.Billing
 			{
 				if (l_objPenaltyTable.EffectiveDate != NullDefault.DateTimeDefault)
 				{
-					if (!this.ValidatePenaltyTableExists(ref l_objPenaltyTable))
+					if (!this.ValidatePenaltyTableExists(ref l_objPenaltyTable, ref l_rResult))
 					{
 						l_rResult += l_objPenaltyTable.Update();
 						if (l_rResult.IsSuccess)
@@ -258,9 +258,9 @@ namespace Welririx.Billing
 
 		/// <summary>
 		/// Shows the duplicate message itself and returns true when the code/date pair is taken; a
-		/// failed check returns false and its error Result is discarded.
+		/// failed check adds its error Result to p_rResult and returns true as well.
 		/// </summary>
-		private Boolean ValidatePenaltyTableExists(ref IPenaltyTable p_objPenaltyTable)
+		private Boolean ValidatePenaltyTableExists(ref IPenaltyTable p_objPenaltyTable, ref Result p_rResult)
 		{
 			Result l_rResult = Result.Success;
 			Boolean l_Exists = false;
@@ -302,7 +302,8 @@ namespace Welririx.Billing
 					"Unable to create Penalty Table Collection in ValidatePenaltyTableExists().");
 			}
 
-			return l_Exists;
+			p_rResult += l_rResult;
+			return l_Exists || !l_rResult.IsSuccess;
 		}
 
 		private Result SwapPageInContainer(string p_sUCC, string p_sPageName)

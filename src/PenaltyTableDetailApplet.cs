@@ -1231,8 +1231,8 @@ namespace Welririx.Billing
                 if (p_bValidatePageControls == true)
                 {
                     string sCheckEffectiveDate = Converter.CastToString(GetControlValueContaining(m_EFFECTIVEDATEControl));
-                    // An empty effective-date control only gets a validation message. The flag
-                    // stays true, so SavePenaltyDetail still saves.
+                    // An empty effective-date control gets a validation message and clears the
+                    // flag, so SavePenaltyDetail does not save.
                     if (sCheckEffectiveDate != NullDefault.StringDefault)
                     {
                         objResult += ValidateEffectiveDate(objPenaltyTableDetail.PenaltyTableDetailKey, objPenaltyTableDetail.Branch, objPenaltyTableDetail.NodeName, objPenaltyTableDetail.EffectiveDate, ref p_bValidatePageControls);
@@ -1240,6 +1240,7 @@ namespace Welririx.Billing
                     else
                     {
                         objResult += Page.AddCommand(new CmdSetValidationMsg(GetDecoratedName(m_EFFECTIVEDATEControl), "Invalid Effective Date."));
+                        p_bValidatePageControls = false;
                     }
                 }
             }
@@ -1716,12 +1717,13 @@ namespace Welririx.Billing
                     iSortOrder++;
                     objTableDetailFreq.SortOrder = iSortOrder;
                     
-                    objResult += objTableDetailFreq.Update();
+                    Result objUpdateResult = objTableDetailFreq.Update();
+                    objResult += objUpdateResult;
                     
                     // A failed Update does not stop the loop. The remaining steps are still
                     // renumbered and saved, and a failure result is added for each step that
                     // failed.
-                    if (!objResult.IsSuccess)
+                    if (!objUpdateResult.IsSuccess)
                     {
                         objResult += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error,
                                                  "Unable to update PenaltyFerquency record in ReSortOrder().");

@@ -83,6 +83,10 @@ namespace Welririx.Billing.Tests
 				h.Sees("window: Modify Existing Penalty Detail");
 				h.Box("A penalty detail with this name and effective date already exists.");
 				Assert.Equal(Today, h.Scalar("SELECT EffectiveDate FROM PenaltyTableDetail WHERE PenaltyTableDetailKey = 7"));
+				// Nor an emptied date.
+				h.Do("set ebEffectiveDate ", "do DefaultSaveRule");
+				h.SeesUnder("ebEffectiveDate", "Invalid Effective Date.");
+				Assert.Equal(Today, h.Scalar("SELECT EffectiveDate FROM PenaltyTableDetail WHERE PenaltyTableDetailKey = 7"));
 			}
 		}
 
