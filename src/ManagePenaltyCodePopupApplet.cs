@@ -96,12 +96,12 @@ namespace Welririx.Billing
 
 				if (!l_rResult.IsSuccess)
 				{
-					l_rResult += new Result(this, (long)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, ServerApplication.Strings.LoadLocalString("DisplayMessageFailedDisplayMessage", this));
+					l_rResult += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, ServerApplication.Strings.LoadLocalString("DisplayMessageFailedDisplayMessage", this));
 				}
 			}
 			else
 			{
-				l_rResult += new Result(this, (long)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, ServerApplication.Strings.LoadLocalString("DisplayMessageUnabletoReadFile", this));
+				l_rResult += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, ServerApplication.Strings.LoadLocalString("DisplayMessageUnabletoReadFile", this));
 			}
 
 			return l_rResult;
@@ -126,13 +126,13 @@ namespace Welririx.Billing
 			if (l_sPenaltyCode != NullDefault.StringDefault)
 			{
 				l_colPenaltyCodeDBOperCol.Add(
-					new IDOperativeByCommonID(m_BILLING_ProductFamily, "PenaltyCode.Code", ComparisonOperator.Like, Converter.CastToString(l_sPenaltyCode)));
+					new IDOperativeByCommonID(m_BILLING_ProductFamily, "PenaltyCode.Code", ComparisonOperator.Like, l_sPenaltyCode));
 			}
 
 			if (l_sDescription != NullDefault.StringDefault)
 			{
 				l_colPenaltyCodeDBOperCol.Add(
-					new IDOperativeByCommonID(m_BILLING_ProductFamily, "PenaltyCode.Description", ComparisonOperator.Like, Converter.CastToString(l_sDescription)));
+					new IDOperativeByCommonID(m_BILLING_ProductFamily, "PenaltyCode.Description", ComparisonOperator.Like, l_sDescription));
 			}
 
 			l_rResult += base.PerformSearch(l_colPenaltyCodeDBOperCol, false);
@@ -169,7 +169,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.FAILEDOperation,
+						ResultCodesApplet.FAILEDOperation,
 						ResultSeverity.Error,
 						ServerApplication.Strings.LoadLocalString("GetFormControlValueUnabletoGetControlValue", this, p_ControlName));
 				}

@@ -563,7 +563,7 @@ namespace Welririx.Billing
 
 			// A table node is labelled "<code> (<effective date>)", for example "LATE1
 			// (3/1/2024)", using the server culture's short date format.
-			strEffectiveDate = Converter.CastToString(p_objPenaltyTable.EffectiveDate.ToShortDateString()); // CP Approved
+			strEffectiveDate = p_objPenaltyTable.EffectiveDate.ToShortDateString(); // CP Approved
 			strChildNodeName = p_objPenaltyTable.PenaltyCode.Code;
 			// Table IDs embed the parent code ID after '_', so the same table key cannot collide
 			// across codes and ExpandTree can rebuild the path.

@@ -177,7 +177,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.NULLComponent,
+						ResultCodesApplet.NULLComponent,
 						ResultSeverity.Error,
 						"Unable to create Penalty Code component in AddPenaltyCode().");
 				}
@@ -208,7 +208,7 @@ namespace Welririx.Billing
 						{
 							l_rResult += new Result(
 								this,
-								(long)ResultCodesApplet.FAILEDOperation,
+								ResultCodesApplet.FAILEDOperation,
 								ResultSeverity.Error,
 								"Unable to Add Penalty Code in AddPenaltyCode().");
 						}
@@ -224,7 +224,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Code component in AddPenaltyCode().");
 			}
@@ -251,7 +251,7 @@ namespace Welririx.Billing
 						{
 							l_rResult += new Result(
 								this,
-								(long)ResultCodesApplet.FAILEDOperation,
+								ResultCodesApplet.FAILEDOperation,
 								ResultSeverity.Error,
 								"Unable to Update Penalty Code in UpdatePenaltyCode().");
 						}
@@ -267,7 +267,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Code component in AddPenaltyCode().");
 			}
@@ -302,7 +302,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.FAILEDOperation,
+						ResultCodesApplet.FAILEDOperation,
 						ResultSeverity.Error,
 						"Unable to load Penalty Codes in ValidatePenaltyCodeExists().");
 				}
@@ -311,7 +311,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Codes Collection in ValidatePenaltyCodeExists().");
 			}
@@ -352,7 +352,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.FAILEDOperation,
+						ResultCodesApplet.FAILEDOperation,
 						ResultSeverity.Error,
 						"Display Message failed in DisplayMessage().");
 				}
@@ -361,7 +361,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.FAILEDOperation,
+					ResultCodesApplet.FAILEDOperation,
 					ResultSeverity.Error,
 					"Unable to read resource file in DisplayMessage().");
 

@@ -187,7 +187,7 @@ namespace Welririx.Billing
 						{
 							l_rResult += new Result(
 								this,
-								(long)ResultCodesApplet.FAILEDOperation,
+								ResultCodesApplet.FAILEDOperation,
 								ResultSeverity.Error,
 								"Unable to Add Penalty Table in UpdatePenaltyTable().");
 						}
@@ -203,7 +203,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Table component in AddPenaltyTable().");
 			}
@@ -233,7 +233,7 @@ namespace Welririx.Billing
 						{
 							l_rResult += new Result(
 								this,
-								(long)ResultCodesApplet.FAILEDOperation,
+								ResultCodesApplet.FAILEDOperation,
 								ResultSeverity.Error,
 								"Unable to Update Penalty Table in UpdatePenaltyTable().");
 						}
@@ -248,7 +248,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Table component in UpdatePenaltyTable().");
 			}
@@ -273,7 +273,7 @@ namespace Welririx.Billing
 				l_rResult += l_objTables.CheckPenaltyCodeAndEffectiveDate(
 					p_objPenaltyTable.PenaltyTableKey,
 					p_objPenaltyTable.PenaltyCode.Code.Trim(),
-					Convert.ToDateTime(p_objPenaltyTable.EffectiveDate),
+					p_objPenaltyTable.EffectiveDate,
 					ref l_Exists);
 
 				if (l_rResult.IsSuccess)
@@ -288,7 +288,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.FAILEDOperation,
+						ResultCodesApplet.FAILEDOperation,
 						ResultSeverity.Error,
 						"Unable to check Penalty Tables in ValidatePenaltyTableExists().");
 				}
@@ -297,7 +297,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.NULLComponent,
+					ResultCodesApplet.NULLComponent,
 					ResultSeverity.Error,
 					"Unable to create Penalty Table Collection in ValidatePenaltyTableExists().");
 			}
@@ -338,7 +338,7 @@ namespace Welririx.Billing
 				{
 					l_rResult += new Result(
 						this,
-						(long)ResultCodesApplet.FAILEDOperation,
+						ResultCodesApplet.FAILEDOperation,
 						ResultSeverity.Error,
 						"Display Message failed in DisplayMessage().");
 				}
@@ -347,7 +347,7 @@ namespace Welririx.Billing
 			{
 				l_rResult += new Result(
 					this,
-					(long)ResultCodesApplet.FAILEDOperation,
+					ResultCodesApplet.FAILEDOperation,
 					ResultSeverity.Error,
 					"Unable to read resource file in DisplayMessage().");
 
