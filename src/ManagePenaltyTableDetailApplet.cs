@@ -939,7 +939,7 @@ namespace Welririx.Billing
 
 				// Modify and remove are added only after create succeeds. A failure in an earlier
 				// item therefore leaves the later ones off the menu.
-				if ((result.IsSuccess) && (true))
+				if (result.IsSuccess)
 				{
 					result += ModifyTableItem();
 
@@ -1925,8 +1925,6 @@ namespace Welririx.Billing
 			Result result = Result.Success;
 
 			string strTitle = "Modify Existing Penalty Detail";
-			
-			int iPenaltyDetailKey = NullDefault.IntDefault;
 
 			result += GetSelectedNodeTypeAndKey();
 
@@ -2516,7 +2514,6 @@ namespace Welririx.Billing
 		/// <returns>Key of the node</returns>
 		private int SplitSelectedNode(string p_sNodeID, bool p_bIsDetail)
 		{
-			Result result = Result.Success;
 			int iResult = NullDefault.IntDefault;
 
 			string[] strNodeKey;

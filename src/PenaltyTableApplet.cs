@@ -281,7 +281,6 @@ namespace Welririx.Billing
 					if (l_Exists)
 					{
 						l_rResult += this.DisplayMessage("ALREADYExists", m_EFFECTIVEDATEControl);
-						l_Exists = true;
 					}
 				}
 				else

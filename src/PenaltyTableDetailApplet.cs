@@ -651,8 +651,6 @@ namespace Welririx.Billing
 
             if (objPenaltyTableDetailFreq != null && objPenaltyTableDetail != null)
             {
-                decimal dPenaltyFlatAmt = NullDefault.DecimalDefault;
-
                 // OneTime nodes also take a flat amount, and that overload accepts a zero
                 // percentage as long as the flat amount is set. Other node types require a
                 // positive percentage when no formula is given.
@@ -825,8 +823,6 @@ namespace Welririx.Billing
 
             if (objPenaltyTableDetailFreqCollection != null && objPenaltyTableDetail != null)
             {
-                decimal dPenaltyFlatAmt = NullDefault.DecimalDefault;
-
                 if (objPenaltyTableDetail.NodeType == PenaltyModelType.OneTime)
                 {
                     bisValid = ValidateGridEntry(true, Converter.CastToInt(p_gRow.Cells["gcNumberOfDays"].Value),
@@ -992,7 +988,6 @@ namespace Welririx.Billing
             Result objResult = Result.Success;
            
             bool bValidateControls = true;
-            string sNodeType = NullDefault.StringDefault;
             IPenaltyTableDetail objPenaltyTableDetail = (IPenaltyTableDetail)CompList.GetByID(m_PenaltyTableDETAIL);
 
             if (objPenaltyTableDetail != null)
@@ -1255,7 +1250,6 @@ namespace Welririx.Billing
         private Result ValidatePeriodicPenaltyTypeNode (ref IPenaltyTableDetail p_objPenaltyTableDetail, ref bool p_bValidatePageControls)
         {
             Result objResult = Result.Success;
-            bool bOverallValidationOK = objResult.IsSuccess;
 
             return objResult;
         }
@@ -1263,7 +1257,6 @@ namespace Welririx.Billing
         private Result ValidateMonthlyPenaltyTypeNode (ref IPenaltyTableDetail p_objPenaltyTableDetail, ref bool p_bValidatePageControls)
         {
             Result objResult = Result.Success;
-            bool bOverallValidationOK = objResult.IsSuccess;
 
             return objResult;
         }
@@ -1271,7 +1264,6 @@ namespace Welririx.Billing
         private Result ValidateOneTimePenaltyTypeNode(ref IPenaltyTableDetail p_objPenaltyTableDetail, ref bool p_bValidatePageControls)
         {
             Result objResult = Result.Success;
-            bool bOverallValidationOK = objResult.IsSuccess;
 
             return objResult;
         }
