@@ -2295,7 +2295,7 @@ namespace Welririx.Billing
 			bool bValidatePageControls = true;
 			// Before cloning, the node name and today's date are checked for a duplicate in the
 			// same branch. If one exists, the user gets a message box and no clone is made.
-			result += ValidateEffectiveDate(1, objPenaltyTableDetail.Branch,
+			result += ValidateEffectiveDate(PenaltyTableRootNode.BranchKey, objPenaltyTableDetail.Branch,
 				objPenaltyTableDetail.NodeName, ServerApplication.GetDateToday(), ref bValidatePageControls);
 			if (result.IsSuccess)
 			{

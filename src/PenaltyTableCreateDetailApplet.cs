@@ -275,9 +275,9 @@ namespace Welririx.Billing
 			{
 				int iBranchKey = Converter.CastToInt( branchKey );
 
-				// A branch key of 1 or less adds no nodes and filters nothing, so every item stays
+				// A branch key at or below the root branch key adds no nodes and filters nothing, so every item stays
 				// available. Any larger key starts the ancestor walk.
-				if ( iBranchKey > 1 )
+				if ( iBranchKey > PenaltyTableRootNode.BranchKey )
 				{
 					result += GetNodeSourceForNode( iBranchKey, ref dtAlreadyAddedNodeSource );
 				}

@@ -1123,10 +1123,10 @@ namespace Welririx.Billing
             Result objResult = Result.Success;
             bool bValidationOKToContinue = true;
 
-            // The key 1 is passed with today's date to check that no node with this name and
+            // The root key is passed with today's date to check that no node with this name and
             // branch already has an effective date that overlaps today. This happens before the
             // node is cloned.
-            objResult += ValidateEffectiveDate(1, objPenaltyTableDetail.Branch, objPenaltyTableDetail.NodeName, ServerApplication.GetDateToday(), ref bValidationOKToContinue);
+            objResult += ValidateEffectiveDate(PenaltyTableRootNode.BranchKey, objPenaltyTableDetail.Branch, objPenaltyTableDetail.NodeName, ServerApplication.GetDateToday(), ref bValidationOKToContinue);
 
             if (objResult.IsSuccess)
             {
