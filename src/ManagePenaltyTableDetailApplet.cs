@@ -120,11 +120,11 @@ namespace Welririx.Billing
 		//for processing
 		private const string m_ACCOUNTADDRESSElement			= "PenaltyInfo";
 		//NodeType and Mode variable
-		private int m_sPenaltyNodeType								= NullDefault.IntDefault;
+		private int m_nPenaltyNodeType								= NullDefault.IntDefault;
 		private int m_nPenaltyCodeKey								= NullDefault.IntDefault;
 		private int m_nPenaltyTableKey								= NullDefault.IntDefault;
-		private string m_nPenaltyCode								= NullDefault.StringDefault;
-		private string m_nPenaltyDescription						= NullDefault.StringDefault;
+		private string m_sPenaltyCode								= NullDefault.StringDefault;
+		private string m_sPenaltyDescription						= NullDefault.StringDefault;
 
 		protected override string PageUrl
 		{
@@ -135,18 +135,18 @@ namespace Welririx.Billing
 		}
 		protected string PenaltyCode
 		{
-			get { return m_nPenaltyCode; }
-			set { m_nPenaltyCode = value; }
+			get { return m_sPenaltyCode; }
+			set { m_sPenaltyCode = value; }
 		}
 		protected string PenaltyDescription
 		{
-			get { return m_nPenaltyDescription; }
-			set { m_nPenaltyDescription = value; }
+			get { return m_sPenaltyDescription; }
+			set { m_sPenaltyDescription = value; }
 		}
 		protected int PenaltyNodeType
 		{
-			get { return m_sPenaltyNodeType; }
-			set { m_sPenaltyNodeType = value; }
+			get { return m_nPenaltyNodeType; }
+			set { m_nPenaltyNodeType = value; }
 		}
 		protected int PenaltyCodeKey
 		{
@@ -1274,16 +1274,16 @@ namespace Welririx.Billing
 
 			if (penDetailS != null)
 			{
-				DataTable dtTaxDetail = new DataTable();
+				DataTable dtAccountAddress = new DataTable();
 
-				dtTaxDetail.Columns.Add("gcName");
-				dtTaxDetail.Columns.Add("gcQualifiedColumn");
-				dtTaxDetail.Columns.Add("gcProductFamily");
-				dtTaxDetail.Columns.Add("gcNodeSource");
-				dtTaxDetail.Columns.Add("gcCanHaveChildren");
-				dtTaxDetail.Columns.Add("gcPenaltyType");
+				dtAccountAddress.Columns.Add("gcName");
+				dtAccountAddress.Columns.Add("gcQualifiedColumn");
+				dtAccountAddress.Columns.Add("gcProductFamily");
+				dtAccountAddress.Columns.Add("gcNodeSource");
+				dtAccountAddress.Columns.Add("gcCanHaveChildren");
+				dtAccountAddress.Columns.Add("gcPenaltyType");
 
-				result += penDetailS.LoadAccountAddressOrServiceList(m_ACCOUNTADDRESSElement, ref dtTaxDetail);
+				result += penDetailS.LoadAccountAddressOrServiceList(m_ACCOUNTADDRESSElement, ref dtAccountAddress);
 
 				if (result.IsSuccess)
 				{
@@ -1291,7 +1291,7 @@ namespace Welririx.Billing
 					{
 						// Single quotes are doubled so a node source that contains an apostrophe
 						// still forms a valid DataTable.Select filter instead of throwing.
-						DataRow[] drTemp = dtTaxDetail.Select("gcNodeSource = '" + p_sNodeSource.Replace("'", "''") + "'");
+						DataRow[] drTemp = dtAccountAddress.Select("gcNodeSource = '" + p_sNodeSource.Replace("'", "''") + "'");
 
 						foreach(DataRow drRow in drTemp)
 						{

@@ -73,16 +73,16 @@ namespace Welririx.Billing
 			l_rResult += base.SetDefaultValues();
 			if (l_rResult.IsSuccess)
 			{
-				IPenaltyCode l_guTable = (IPenaltyCode)this.NewComponent(m_PenaltyCodeMoniker, this.CurrentUser);
-				if (l_guTable != null)
+				IPenaltyCode l_objPenaltyCode = (IPenaltyCode)this.NewComponent(m_PenaltyCodeMoniker, this.CurrentUser);
+				if (l_objPenaltyCode != null)
 				{
-					this.CompList.Add(l_guTable, m_PenaltyCODE);
+					this.CompList.Add(l_objPenaltyCode, m_PenaltyCODE);
 				}
 
-				IPenaltyCodeCollection l_guTables = this.NewComponent(m_PenaltyCodeSMoniker, this.CurrentUser) as IPenaltyCodeCollection;
-				if (l_guTables != null)
+				IPenaltyCodeCollection l_objPenaltyCodes = this.NewComponent(m_PenaltyCodeSMoniker, this.CurrentUser) as IPenaltyCodeCollection;
+				if (l_objPenaltyCodes != null)
 				{
-					this.CompList.Add(l_guTables, m_PenaltyCODES);
+					this.CompList.Add(l_objPenaltyCodes, m_PenaltyCODES);
 				}
 			}
 
@@ -149,16 +149,16 @@ namespace Welririx.Billing
 					Object l_objCODEMode = GetStateValue(m_SVMODE);
 					if (l_objCODEMode != null)
 					{
-						Boolean p_IsValid = true;
+						Boolean l_blnIsValid = true;
 
 						// Any mode other than Edit is treated as Add.
 						if (Penalty_MODE.Edit == (Penalty_MODE)l_objCODEMode)
 						{
-							l_rResult += UpdatePenaltyCode(out p_IsValid);
+							l_rResult += UpdatePenaltyCode(out l_blnIsValid);
 						}
 						else
 						{
-							l_rResult += AddPenaltyCode(out p_IsValid);
+							l_rResult += AddPenaltyCode(out l_blnIsValid);
 						}
 
 						// Close the View
@@ -168,7 +168,7 @@ namespace Welririx.Billing
 						{
 							// The window closes only when the save succeeded and no duplicate was
 							// found; the returned array holds false and the code key.
-							if (p_IsValid)
+							if (l_blnIsValid)
 								l_rResult += CloseModalView(true, new object[2] { false, l_objPenaltyCode.PenaltyCodeKey });
 						}
 					}
@@ -286,14 +286,14 @@ namespace Welririx.Billing
 			Boolean l_Exists = false;
 
 			// Get the Penalty Code collection component
-			IPenaltyCodeCollection l_objTables = (IPenaltyCodeCollection)CompList.GetByID(m_PenaltyCODES);
-			if (l_objTables != null)
+			IPenaltyCodeCollection l_objPenaltyCodes = (IPenaltyCodeCollection)CompList.GetByID(m_PenaltyCODES);
+			if (l_objPenaltyCodes != null)
 			{
 				// Check if combination of PenaltyCode and any active penalty table exists
-				l_rResult += l_objTables.LoadPenaltyCodes(p_objPenaltyCode.PenaltyCodeKey, p_objPenaltyCode.Code.Trim());
+				l_rResult += l_objPenaltyCodes.LoadPenaltyCodes(p_objPenaltyCode.PenaltyCodeKey, p_objPenaltyCode.Code.Trim());
 				if (l_rResult.IsSuccess)
 				{
-					if (l_objTables.Count > 0)
+					if (l_objPenaltyCodes.Count > 0)
 					{
 						l_Exists = true;
 					}

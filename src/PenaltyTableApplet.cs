@@ -54,16 +54,16 @@ namespace Welririx.Billing
 			l_rResult += base.SetDefaultValues();
 			if (l_rResult.IsSuccess)
 			{
-				IPenaltyTable l_guTable = (IPenaltyTable)this.NewComponent(m_PenaltyTableMoniker, this.CurrentUser);
-				if (l_guTable != null)
+				IPenaltyTable l_objPenaltyTable = (IPenaltyTable)this.NewComponent(m_PenaltyTableMoniker, this.CurrentUser);
+				if (l_objPenaltyTable != null)
 				{
-					this.CompList.Add(l_guTable, m_PenaltyTABLE);
+					this.CompList.Add(l_objPenaltyTable, m_PenaltyTABLE);
 				}
 
-				IPenaltyTableCollection l_guTables = this.NewComponent(m_PenaltyTableSMoniker, this.CurrentUser) as IPenaltyTableCollection;
-				if (l_guTables != null)
+				IPenaltyTableCollection l_objPenaltyTables = this.NewComponent(m_PenaltyTableSMoniker, this.CurrentUser) as IPenaltyTableCollection;
+				if (l_objPenaltyTables != null)
 				{
-					this.CompList.Add(l_guTables, m_PenaltyTABLES);
+					this.CompList.Add(l_objPenaltyTables, m_PenaltyTABLES);
 				}
 			}
 

@@ -1487,9 +1487,9 @@ namespace Welririx.Billing
             // the sum and then added back with its new value, so editing a step does not count it
             // twice.
             Result objResult = Result.Success;
-            decimal pTotalPercent = NullDefault.DecimalDefault;
+            decimal dTotalPercent = NullDefault.DecimalDefault;
 
-            bool bongrid = true;
+            bool bValid = true;
             // This always reads the initial collection, even when a recurring step is validated.
             // Recurring percentages never enter this sum.
             IPenaltyTableFrequencyCollection objPenaltyTableDetailFreqCollection = (IPenaltyTableFrequencyCollection)CompList.GetByID(m_PenaltyDetailFreqINITIALS);
@@ -1504,7 +1504,7 @@ namespace Welririx.Billing
                     // the collection yet.
                     if (objFrequency.PenaltyTableFrequencyKey != p_oFreq.PenaltyTableFrequencyKey)
                     {
-                        pTotalPercent += objFrequency.PenaltyPercentage;
+                        dTotalPercent += objFrequency.PenaltyPercentage;
                     }
                 }
             }
@@ -1513,16 +1513,16 @@ namespace Welririx.Billing
                 objResult += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error, "Unable get PenaltyTableFrequencyCollection component in ValidateMonthlyType().");
             }
 
-            pTotalPercent += p_oFreq.PenaltyPercentage;
+            dTotalPercent += p_oFreq.PenaltyPercentage;
             // For example, existing steps of 0.40 and 0.50 plus a new step of 0.20 give 1.10,
             // which is rejected. A new step of 0.10 brings the total to exactly 1.00, which
             // passes.
-            if (pTotalPercent > 1)
+            if (dTotalPercent > 1)
             {
                 objResult += DisplayMessage(@"PERCENTExceedsMax", m_PERCENTInitial);
-                bongrid = false;
+                bValid = false;
             }
-            p_bValidates = bongrid;
+            p_bValidates = bValid;
             return objResult;
         }
 
@@ -1536,7 +1536,7 @@ namespace Welririx.Billing
             Result objResult = Result.Success;
             int nPenCount = NullDefault.IntDefault;
             int nInterCount = NullDefault.IntDefault;
-            bool bongrid = true;
+            bool bValid = true;
 
             IPenaltyTableFrequencyCollection objPenaltyTableDetailFreqCollection = (IPenaltyTableFrequencyCollection)CompList.GetByID(m_PenaltyDetailFreqINITIALS);
 
@@ -1577,10 +1577,10 @@ namespace Welririx.Billing
             if (nPenCount > 1 || nInterCount > 1)
             {
                 objResult += DisplayMessage("ONEPenaltyInterest", NullDefault.StringDefault);
-                bongrid = false;
+                bValid = false;
             }
 
-            p_bValidates = bongrid;
+            p_bValidates = bValid;
             return objResult;
         }
         #endregion
@@ -1750,7 +1750,7 @@ namespace Welririx.Billing
         // ------------------------------------
         // Additions for Formula Popup and Parsing
         // ------------------------------------
-        #region Parse Formula HTML6Code
+        #region Parse Formula
         private Result ParsePenaltyFormula(string p_sFormulaName, ref IPenaltyTableFrequency p_objFreqType)
         {
             Result objResult = Result.Success;
@@ -1761,12 +1761,12 @@ namespace Welririx.Billing
                 // removes it. A null name would throw at Trim.
                 if (p_sFormulaName.Trim().Length > 0)
                 {
-                    int pParseKey = NullDefault.IntDefault;
-                    string pParseDispName = NullDefault.StringDefault;
+                    int iParseKey = NullDefault.IntDefault;
+                    string sParseDispName = NullDefault.StringDefault;
 
                     AppletUtilities objAppletUtilities = new AppletUtilities();
 
-                    objResult += objAppletUtilities.ValidateFormula(CurrentUser, m_PenaltyTableFREQMoniker,m_EVTNAME, p_sFormulaName, out pParseKey, out pParseDispName);
+                    objResult += objAppletUtilities.ValidateFormula(CurrentUser, m_PenaltyTableFREQMoniker,m_EVTNAME, p_sFormulaName, out iParseKey, out sParseDispName);
 
                     if (objResult.IsSuccess)
                     {
@@ -1774,10 +1774,10 @@ namespace Welririx.Billing
                         // the formula replaces the percentage, which is set to the default.
                         // Otherwise a validation message is placed on the formula column and the
                         // call still succeeds.
-                        if (pParseKey > 1)
+                        if (iParseKey > 1)
                         {
-                            p_objFreqType.Formula.HandlerKey = pParseKey;
-                            p_objFreqType.Formula.HandlerDisplayName = pParseDispName;
+                            p_objFreqType.Formula.HandlerKey = iParseKey;
+                            p_objFreqType.Formula.HandlerDisplayName = sParseDispName;
                             p_objFreqType.PenaltyPercentage = NullDefault.DecimalDefault;
                         }
                         else
