@@ -896,7 +896,7 @@ namespace Welririx.Billing
 			private const int m_CREATERights							= 12270;
 			private const int m_MODIFYRights							= 12271;
 			private const int m_REMOVERights							= 12272;
-			private const int m_CLONERights								= 12270;			
+			private const int m_CLONERights								= m_CREATERights;			
 			#endregion
 
 			private MenuCommandCollection mcCommands;
